@@ -1,0 +1,134 @@
+namespace CommandParser.Interp.Bash
+{   
+	using System.Text.RegularExpressions;
+    using Conn;
+    /// <summary>
+    /// Runs gcc in the Linux shell and rewrites its error and warning lines into IDE-style
+    /// "path(line): error" messages, mapping the Linux share path to its Windows path.
+    /// </summary>
+    public class GccCommand : BashCommand
+    {
+		private string _wpath = null;   // windows path
+		private string _lpath = null;   // linux path
+		
+        public GccCommand(Interp inter, string cmd, string win_path, string lpath) : base(inter, cmd)
+        {
+			_wpath = win_path;
+            _lpath = lpath;
+		}
+
+        public override bool Execute()
+        {
+            _state = CommandState.csExecute;
+            _event.Reset();
+            Interpreter.Connection.SendString(_command + "\n");
+            return true;
+        }
+
+        public override bool ParseOutputLine(string s)
+        {
+            s = s.Replace(" \r", ""); // remove invisable character
+            // The shell echoes the command back, so that echo is not reported as output. Both
+            // sides are trimmed because the echo can carry trailing spaces.
+            if (s.Trim() != _command.Trim())
+                Interpreter.Connection.NotifyInfoString(this, Translate(s) + "\n");
+            return true;
+        }
+
+        public override bool ParseErrorLine(string s)
+        {
+            _success = false;
+            Interpreter.Connection.NotifyErrorString(this, Translate(s) + "\n");
+            return true;
+        }
+        private string Translate(string ln)
+        {
+            string result = ln;
+            if (string.IsNullOrEmpty(ln)) return result;
+            if (ln.IndexOf("gcc: no input files") != -1)
+            {
+                // Appends a hint to check the host shared directory setting.
+                result = ln + ", 请检查‘主机共享目录’的配置";
+                return result;
+            }
+            // This must run before the line-only pattern. ":12:5: error:" also contains ":5:
+            // error:", which would take the column 5 as the line and leave ":12" in the path.
+            Regex r = new Regex(":[0-9]+:[0-9]+: [eE]rror:");
+            Match m = r.Match(ln);
+            if (m.Success)
+            {
+                string path = ln.Substring(0, m.Index);
+                path = ToWinPath(path);
+                // For example, m.Value ":12:5: error:" gives sub "12:5: error:" and numb "12". The
+                // column is dropped.
+                string sub = m.Value.Substring(1);
+                int k = sub.IndexOf(":"); 
+                string numb = sub.Substring(0, k);
+                result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+                _success = false;
+                return result;
+            }
+            r = new Regex(":[0-9]+: [eE]rror:");
+            m = r.Match(ln);
+            if (m.Success)
+            {
+                string path = ln.Substring(0, m.Index);
+                path = ToWinPath(path);
+                string sub = m.Value.Substring(1);
+                int k = sub.IndexOf(":");
+                string numb = sub.Substring(0, k);
+                result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+                _success = false;
+                return result;
+            }
+			// gcc warning translation
+			r = new Regex(":[0-9]+: warning:");
+            m = r.Match(ln);
+            if (m.Success)
+            {
+				string path = ln.Substring(0, m.Index);
+				path = ToWinPath(path);
+				string sub = m.Value.Substring(1);
+				int k = sub.IndexOf(":"); 
+				string numb = sub.Substring(0, k);
+				result = path + "(" + numb + "): warning W2004: " + ln.Substring(m.Index + m.Value.Length);
+				_success = true;
+				return result;
+			}
+            // gcc fatal error translation
+			r = new Regex(":[0-9]+: fatal error:");
+            m = r.Match(ln);
+            if (m.Success)
+            {
+				string path = ln.Substring(0, m.Index);
+				path = ToWinPath(path);
+				string sub = m.Value.Substring(1);
+				int k = sub.IndexOf(":"); 
+				string numb = sub.Substring(0, k);
+				result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+				_success = false;
+				return result;
+			}
+			// cc1 error translation
+			r = new Regex("cc1: error: .*:");
+            m = r.Match(ln);
+            if (m.Success)
+            {
+				_success = false;
+				return result;
+			}
+			return result;
+        }
+		/// <summary>
+		/// Both paths must be set, otherwise s is returned untouched with forward slashes. For
+		/// example, with _lpath "/mnt/share" and _wpath "Z:", "/mnt/share/src/a.c" becomes
+		/// "Z:\src\a.c".
+		/// </summary>
+		private string ToWinPath(string s)
+        {
+            if (!string.IsNullOrEmpty(_wpath) && !string.IsNullOrEmpty(_lpath))
+                return s.Replace(_lpath, _wpath).Replace('/', '\\');
+            return s;
+        }
+    }
+}
