@@ -81,8 +81,8 @@ namespace CommandParser.Interp.Bash
                 _success = false;
                 return result;
             }
-			// gcc warning translation
-			r = new Regex(":[0-9]+: warning:");
+			// gcc warning translation, with or without the column, which is dropped
+			r = new Regex(":[0-9]+(:[0-9]+)?: warning:");
             m = r.Match(ln);
             if (m.Success)
             {
@@ -92,11 +92,10 @@ namespace CommandParser.Interp.Bash
 				int k = sub.IndexOf(":"); 
 				string numb = sub.Substring(0, k);
 				result = path + "(" + numb + "): warning W2004: " + ln.Substring(m.Index + m.Value.Length);
-				_success = true;
 				return result;
 			}
-            // gcc fatal error translation
-			r = new Regex(":[0-9]+: fatal error:");
+            // gcc fatal error translation, with or without the column, which is dropped
+			r = new Regex(":[0-9]+(:[0-9]+)?: fatal error:");
             m = r.Match(ln);
             if (m.Success)
             {

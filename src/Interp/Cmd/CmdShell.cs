@@ -1,6 +1,7 @@
 namespace CommandParser.Interp.Cmd
 {
     using System;
+    using CommandState = CommandParser.Interp.Command.CommandState;
 
     public class CmdShell: Interp
 	{

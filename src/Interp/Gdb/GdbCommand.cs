@@ -181,7 +181,7 @@ namespace CommandParser.Interp.Gdb
                     else
                     {
                         ParseLine(s);
-                        Interpreter.Connection.NotifyInfoString(this, s);
+                        Interpreter.Connection.NotifyInfoString(this, s + "\n");
                     }
                 }
                 
@@ -500,8 +500,8 @@ namespace CommandParser.Interp.Gdb
                         }
                         break;
 
-                    // The type ends only at ','. A record with no results, such as ^done, leaves
-                    // ObjectType null.
+                    // The type ends at ',' or, in a record with no results such as ^done, at the
+                    // end of the line.
                     case ParseStatus.ParseObjType:
                         {
                             char c = cs[i];
@@ -704,8 +704,7 @@ namespace CommandParser.Interp.Gdb
                             }
                         }
                         break;
-                    // Accepted escapes here are \\, \" and \n; \t, unlike in stream records,
-                    // throws.
+                    // Accepted escapes here are \\, \", \n and \t, as in stream records.
                     case ParseStatus.ParseValueStringSlash:
                         {
                             char c = cs[i];
@@ -721,6 +720,10 @@ namespace CommandParser.Interp.Gdb
                                     break;
                                 case 'n':
                                     tmp[tmpIx - 1] = '\n';
+                                    status = ParseStatus.ParseValueString;
+                                    break;
+                                case 't':
+                                    tmp[tmpIx - 1] = '\t';
                                     status = ParseStatus.ParseValueString;
                                     break;
                                 default:
@@ -762,6 +765,8 @@ namespace CommandParser.Interp.Gdb
                         throw new Exception("error status");
                 }
             }
+            if (status == ParseStatus.ParseObjType)
+                _objectType = new string(tmp).Substring(0, tmpIx);
         }
     }
 
