@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using CommandParser.Conn;
@@ -16,6 +17,20 @@ namespace CommandParser.Tests
         public const string User = "cptest";
         public const string Pwd = "cptest-pw";
         public static readonly string Root = FindRoot(AppContext.BaseDirectory);
+        static readonly List<Connection> LoggedIn = new List<Connection>();
+
+        /// <summary>
+        /// Ends the remote sessions when the tests end; putty stays otherwise.
+        /// </summary>
+        static Session()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (o, e) =>
+            {
+                lock (LoggedIn)
+                    foreach (Connection conn in LoggedIn)
+                        conn.SendString("quit\nexit\n");
+            };
+        }
 
         public readonly Connection Conn;
         readonly StringBuilder _info = new StringBuilder();
@@ -56,6 +71,8 @@ namespace CommandParser.Tests
         {
             Session s = new Session(conn);
             Assert.True(conn.Execute(false));
+            lock (LoggedIn)
+                LoggedIn.Add(conn);
             Assert.IsType<BashShell>(conn.Interpreter);
             Assert.True(conn.Interpreter.Initialize());
             return s;
