@@ -114,7 +114,7 @@ namespace CommandParser.Conn
                     else
                         ProcessOutputLine(ln);
                 }
-                if (!error && _interp != null && buf.Length > 0 && buf.ToString().EndsWith(_interp.Prompt))
+                if (!error && _interp != null && buf.ToString().EndsWith(_interp.Prompt))
                     prompt = Take(buf, buf.Length);
                 Monitor.PulseAll(_locker);
             }
