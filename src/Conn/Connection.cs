@@ -103,16 +103,17 @@ namespace CommandParser.Conn
             lock (_locker)
             {
                 buf.Append(text);
-                int k;
-                while ((k = buf.ToString().IndexOf('\n')) != -1)
+                string lines = Take(buf, buf.ToString().LastIndexOf('\n') + 1);
+                if (lines.Length > 0)
                 {
-                    string ln = Take(buf, k + 1).Substring(0, k);
-                    if (ln.EndsWith("\r"))
-                        ln = ln.Substring(0, k - 1);
-                    if (error)
-                        ProcessErrorLine(ln);
-                    else
-                        ProcessOutputLine(ln);
+                    foreach (string line in lines.Substring(0, lines.Length - 1).Split('\n'))
+                    {
+                        string ln = line.EndsWith("\r") ? line.Substring(0, line.Length - 1) : line;
+                        if (error)
+                            ProcessErrorLine(ln);
+                        else
+                            ProcessOutputLine(ln);
+                    }
                 }
                 if (!error && _interp != null && buf.ToString().EndsWith(_interp.Prompt))
                     prompt = Take(buf, buf.Length);
