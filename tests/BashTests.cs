@@ -85,7 +85,7 @@ namespace CommandParser.Tests
             Session s = Session.Ssh();
             BashShell bash = s.Bash;
             string file = Path.Combine(Session.NewDir(), "py_out.txt");
-            bash.ExecuteCommand("python3");
+            Command py = bash.ExecuteCommand("python3");
             PythonShell python = new PythonShell(s.Conn);
             s.Conn.Interpreter = python;
             Assert.True(python.Initialize());
@@ -93,8 +93,10 @@ namespace CommandParser.Tests
             Assert.True(python.ExecuteCommand("open('" + file + "','w').write(str(x))").WaitFinish(Ms));
             Assert.Equal("42", File.ReadAllText(file));
 
-            python.ExecuteCommand("exit()");
+            // bash takes the lines again before python ends, so that its prompt finishes python3.
             s.Conn.Interpreter = bash;
+            Assert.Same(py, bash.ExecuteCommand("exit()"));
+            Assert.True(py.WaitFinish(Ms));
             Assert.True(bash.ExecuteCommand("echo back").WaitFinish(Ms));
             Assert.Contains("back\n", s.Info);
         }
