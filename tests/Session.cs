@@ -84,11 +84,12 @@ namespace CommandParser.Tests
         }
 
         /// <summary>
-        /// A new folder that the test user can read and write.
+        /// A new folder that the test user can read and write: in /tmp, as TMPDIR may name one that
+        /// the test user can't reach.
         /// </summary>
         public static string NewDir()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "cp-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine("/tmp", "cp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.SetUnixFileMode(dir, (UnixFileMode)511 /* 0777 */);
             return dir;
