@@ -16,6 +16,7 @@ namespace CommandParser.Tests
 
             Assert.Equal("^done", new GdbObject("^done").ObjectType);
             Assert.Equal("hi\n", new GdbObject("~\"hi\\n\"").Value);
+            Assert.Equal(3000, new GdbObject("~\"" + new string('a', 3000) + "\"").Value.Length);
         }
     }
 }

@@ -147,7 +147,15 @@ namespace CommandParser.Tests
             Run(new ExecNextCommand(_bash, "-exec-next"));
             WaitStop("end-stepping-range");
 
-            Assert.Equal("3", Run(new DataEvaluateExpressionCommand(_bash, "-data-evaluate-expression x")).Obj.Props["value"]);
+            // A raw line ends at its prompt, and the stop before it is not reported again.
+            Assert.Same(_gdb, _bash.ExecuteCommand("-data-evaluate-expression x"));
+            Assert.True(_gdb.WaitFinish(Ms));
+            // A command given while the one before it still runs waits for it.
+            DataEvaluateExpressionCommand x = new DataEvaluateExpressionCommand(_bash, "-data-evaluate-expression x");
+            Assert.Same(x, _bash.ExecuteCommand(x));
+            Assert.Equal("4", Run(new DataEvaluateExpressionCommand(_bash, "-data-evaluate-expression x+1")).Obj.Props["value"]);
+            Assert.Equal("3", x.Obj.Props["value"]);
+            Assert.False(_stopped.WaitOne(0));
             GdbObject vars = Run(new StackListVariablesCommand(_bash, "-stack-list-variables --all-values")).Obj;
             Assert.Equal(new[] { "x", "p" }, vars.ChildMap["variables"].ChildList.ConvertAll(v => v.Props["name"]));
             string name = Run(new VarCreateCommand(_bash, "-var-create - * p")).Obj.Props["name"];
@@ -182,6 +190,10 @@ namespace CommandParser.Tests
             Start();
             ShellLsCommand ls = Run(new ShellLsCommand(_bash, _src));
             Assert.Equal(File.GetLastWriteTime(_src), System.DateTime.FromFileTime((long)ls.FileTime), System.TimeSpan.FromSeconds(1));
+            string spaced = Path.Combine(Session.NewDir(), "a b.c");
+            File.WriteAllText(spaced, "");
+            ls = Run(new ShellLsCommand(_bash, spaced));
+            Assert.Equal(File.GetLastWriteTime(spaced), System.DateTime.FromFileTime((long)ls.FileTime), System.TimeSpan.FromSeconds(1));
         }
 
         [Fact]

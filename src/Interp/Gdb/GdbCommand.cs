@@ -26,7 +26,8 @@ namespace CommandParser.Interp.Gdb
     {
         /// <summary>
         /// Sub-command whose output currently owns incoming lines; null when text was sent raw or
-        /// nothing is pending. Read and written under _locker by callers and by ParseOutputLine.
+        /// nothing is pending. Written under _locker by callers and by ParseOutputLine, which
+        /// also reads it under _locker.
         /// </summary>
         private Command _gdbCommand = null;
         GdbState _gdbState = GdbState.Starting;
@@ -40,8 +41,8 @@ namespace CommandParser.Interp.Gdb
         public Version GdbVersion;
 
         /// <summary>
-        /// Set at every "(gdb)" prompt; WaitFinish waits on it only while Starting, so in practice
-        /// it marks gdb's first prompt.
+        /// Set at every "(gdb)" prompt; WaitFinish waits on it for the first prompt and, once a
+        /// command is sent, for the prompt that ends its reply.
         /// </summary>
         ManualResetEvent _waitEvent = new ManualResetEvent(false);
 
@@ -67,20 +68,22 @@ namespace CommandParser.Interp.Gdb
         /// <summary>
         /// Only one sub-command may own the output at a time. If the previous one is still
         /// executing after a 1 s wait, the previous command is returned and cmd is neither sent nor
-        /// stored, so callers must check which object came back.
+        /// stored, so callers must check which object came back. The wait is outside _locker, so
+        /// the reader can take it to finish the previous command.
         /// </summary>
         public override Command ExecuteCommand(Command cmd)
         {
+            Command previous = _gdbCommand;
+            if (previous != null && previous.State == CommandState.csExecute)
+            {
+                bool ret = previous.WaitFinish(1000);
+                if (!ret)
+                {
+                    return previous;
+                }
+            }
             lock (_locker)
             {
-                if (_gdbCommand != null && _gdbCommand.State == CommandState.csExecute)
-                {                   
-                    bool ret = _gdbCommand.WaitFinish(1000);
-                    if (!ret)
-                    {
-                        return _gdbCommand;
-                    }
-                }
                 // Ownership and state are set inside the lock before cmd.Execute() sends anything,
                 // so the reply and its "(gdb)" prompt find cmd in place.
                 _gdbCommand = cmd;
@@ -98,9 +101,12 @@ namespace CommandParser.Interp.Gdb
         /// </summary>
         public override Command ExecuteCommand(string cmd)
         {
-            _gdbState = GdbState.Running;
-            _waitEvent.Reset();
-            _gdbCommand = null;
+            lock (_locker)
+            {
+                _gdbState = GdbState.Running;
+                _waitEvent.Reset();
+                _gdbCommand = null;
+            }
 
             Interpreter.Connection.SendString(cmd + "\n");
             return this;
@@ -129,10 +135,11 @@ namespace CommandParser.Interp.Gdb
                     {
                         _gdbState = GdbState.WaitCommand;
                         _waitEvent.Set();
-                        // OnStopped is raised after the state becomes WaitCommand, and while
-                        // _locker is held.
+                        // OnStopped is raised once per stop, after the state becomes WaitCommand,
+                        // and while _locker is held.
                         if (OnStopped != null)
                             OnStopped(this, _stopObject);
+                        _stopObject = null;
                     }
                     else
                     {
@@ -266,7 +273,8 @@ namespace CommandParser.Interp.Gdb
         /// <summary>
         /// Check order matters: an idle session reports finished even after an error line; a failed
         /// start returns false without waiting; while Starting the wait is for the first prompt,
-        /// otherwise for _event, which Execute resets and ParseErrorLine sets.
+        /// otherwise for the next prompt or for _event, which Execute resets, ParseErrorLine sets
+        /// and the shell's prompt sets once gdb has exited.
         /// </summary>
         public override bool WaitFinish(int ms)
         {
@@ -282,7 +290,7 @@ namespace CommandParser.Interp.Gdb
                 return _waitEvent.WaitOne(ms);
             }
 
-            return _event.WaitOne(ms);
+            return WaitHandle.WaitAny(new WaitHandle[] { _waitEvent, _event }, ms) != WaitHandle.WaitTimeout;
         }
     }
 
@@ -331,9 +339,8 @@ namespace CommandParser.Interp.Gdb
         {
             _sourceString = s;
             ParseStatus status = ParseStatus.Free;
-            // Each token (type, name or value) is collected here; one longer than 2048 characters
-            // overruns the buffer and throws IndexOutOfRangeException.
-            char[] tmp = new char[2048];
+            // Each token (type, name or value) is collected here, and none is longer than the line.
+            char[] tmp = new char[s.Length + 1];
             int tmpIx = 0;
             char[] cs = s.ToArray();
             int len = s.Length;

@@ -199,7 +199,7 @@ namespace CommandParser.Interp.Gdb
             : base(inter)
         {
             _fname = fname;
-            _command = "shell ls -l --full-time " + fname;
+            _command = "shell ls -l --full-time '" + fname.Replace("'", "'\\''") + "'";
         }
         public override bool ParseOutputLine(string line)
         {
