@@ -23,11 +23,11 @@ namespace CommandParser.Conn
         /// </summary>
         protected bool CreateProcess(string arg, bool visible)
         {
-            string emblishRoot = Environment.GetEnvironmentVariable("EMBEDLINUX_ROOT");
-            if (String.IsNullOrEmpty(emblishRoot))
+            string embedLinuxRoot = Environment.GetEnvironmentVariable("EMBEDLINUX_ROOT");
+            if (String.IsNullOrEmpty(embedLinuxRoot))
                 return false;
 
-            string puttyPath = Path.Combine(emblishRoot, "bin\\") + "putty.exe";
+            string puttyPath = Path.Combine(embedLinuxRoot, "bin\\") + "putty.exe";
 
             if (!File.Exists(puttyPath))
                 return false;

@@ -106,42 +106,42 @@ namespace CommandParser.Interp.Gdb
             if (obj.ObjectType == "^done" && obj.ChildMap.ContainsKey("bkpt"))
             {
                 _object = obj;
-                GdbObject tmp = obj.ChildMap["bkpt"];
-                string numberstr;
-                if (tmp.Props.TryGetValue("number", out numberstr))
-                    int.TryParse(numberstr, out Number);
-                tmp.Props.TryGetValue("type", out Type);
-                tmp.Props.TryGetValue("disp", out Disp);
+                GdbObject bkpt = obj.ChildMap["bkpt"];
+                string numberStr;
+                if (bkpt.Props.TryGetValue("number", out numberStr))
+                    int.TryParse(numberStr, out Number);
+                bkpt.Props.TryGetValue("type", out Type);
+                bkpt.Props.TryGetValue("disp", out Disp);
                 string enabled;
-                if (tmp.Props.TryGetValue("enabled", out enabled))
+                if (bkpt.Props.TryGetValue("enabled", out enabled))
                 {
                     if (enabled == "y")
                         Enabled = true;
                     else
                         Enabled = false;
                 }
-                string addStr;
-                if (tmp.Props.TryGetValue("addr", out addStr))
+                string addrStr;
+                if (bkpt.Props.TryGetValue("addr", out addrStr))
                 {
                     // A pending breakpoint has no address yet, and Addr 0 marks that.
-                    if (addStr == "<PENDING>")
+                    if (addrStr == "<PENDING>")
                         Addr = 0;
                     else
-                        Addr = Command.HexStringToUlong(addStr);
+                        Addr = Command.HexStringToUlong(addrStr);
 
                 }
-                tmp.Props.TryGetValue("func", out Func);
-                tmp.Props.TryGetValue("file", out File);
-                tmp.Props.TryGetValue("fullname", out Fullname);
-                tmp.Props.TryGetValue("pending", out Pending);
-                tmp.Props.TryGetValue("original-location", out OriginalLocation);
+                bkpt.Props.TryGetValue("func", out Func);
+                bkpt.Props.TryGetValue("file", out File);
+                bkpt.Props.TryGetValue("fullname", out Fullname);
+                bkpt.Props.TryGetValue("pending", out Pending);
+                bkpt.Props.TryGetValue("original-location", out OriginalLocation);
 
                 string lineStr;
-                if (tmp.Props.TryGetValue("line", out lineStr))
+                if (bkpt.Props.TryGetValue("line", out lineStr))
                     int.TryParse(lineStr, out Line);
-                string timeStr;
-                if (tmp.Props.TryGetValue("times", out timeStr))
-                    int.TryParse(timeStr, out Times);
+                string timesStr;
+                if (bkpt.Props.TryGetValue("times", out timesStr))
+                    int.TryParse(timesStr, out Times);
 
             }
             return true;

@@ -220,12 +220,12 @@ namespace CommandParser.Interp.Gdb
                 gdbObject.Props.TryGetValue("target-name", out li.TargetName);
                 gdbObject.Props.TryGetValue("host-name", out li.HostName);
 
-                string tbuf;
+                string symbolsLoaded;
                 // "0" means false and any other value true; if the attribute is absent
                 // SymbolsLoaded is not assigned.
-                if (gdbObject.Props.TryGetValue("symbols-loaded", out tbuf))
+                if (gdbObject.Props.TryGetValue("symbols-loaded", out symbolsLoaded))
                 {
-                    if (tbuf == "0")
+                    if (symbolsLoaded == "0")
                         li.SymbolsLoaded = false;
                     else
                         li.SymbolsLoaded = true;
@@ -340,8 +340,8 @@ namespace CommandParser.Interp.Gdb
             _sourceString = s;
             ParseStatus status = ParseStatus.Free;
             // Each token (type, name or value) is collected here, and none is longer than the line.
-            char[] tmp = new char[s.Length + 1];
-            int tmpIx = 0;
+            char[] token = new char[s.Length + 1];
+            int tokenLen = 0;
             char[] cs = s.ToArray();
             int len = s.Length;
 
@@ -363,22 +363,22 @@ namespace CommandParser.Interp.Gdb
                                 case '^':
                                 case '*':
                                 case '=':
-                                    tmp[0] = c;
-                                    tmpIx = 1;
+                                    token[0] = c;
+                                    tokenLen = 1;
                                     status = ParseStatus.ParseObjType;
                                     break;
                                 // Handled exactly like '^'.
                                 case '\u0098': //7.7 The GDB/MI Result Record
-                                    tmp[0] = '^';
-                                    tmpIx = 1;
+                                    token[0] = '^';
+                                    tokenLen = 1;
                                     status = ParseStatus.ParseObjType;
                                     break;
                                 case 'é': //not ascii
                                 case '¨': //not ascii
                                     break;
                                 case '~':
-                                    tmp[0] = c;
-                                    tmpIx = 1;
+                                    token[0] = c;
+                                    tokenLen = 1;
                                     status = ParseStatus.ParseMessage;
                                     break;
                                 case '(':
@@ -450,16 +450,16 @@ namespace CommandParser.Interp.Gdb
                             char c = cs[i];
                             if (c == '"')
                             {
-                                tmp[tmpIx++] = c;
-                                _objectType = new string(tmp).Substring(0, tmpIx);
-                                tmpIx = 0;
+                                token[tokenLen++] = c;
+                                _objectType = new string(token).Substring(0, tokenLen);
+                                tokenLen = 0;
                                 status = ParseStatus.ParseMessageString;
                             }
                             else
                                 throw new Exception("error status");
                         }
                         break;
-                    // The backslash is stored first and then overwritten at tmpIx - 1 by the
+                    // The backslash is stored first and then overwritten at tokenLen - 1 by the
                     // decoded character; only \", \n and \t are accepted, and any other escape
                     // throws.
                     case ParseStatus.ParseMessageString:
@@ -468,18 +468,18 @@ namespace CommandParser.Interp.Gdb
                             switch (c)
                             {
                                 case '"':
-                                    _value = new string(tmp).Substring(0, tmpIx);
-                                    tmpIx = 0;
+                                    _value = new string(token).Substring(0, tokenLen);
+                                    tokenLen = 0;
                                     // A closing quote reuses ParseObjTypeOver, so the line must
                                     // end here or continue with a letter.
                                     status = ParseStatus.ParseObjTypeOver;
                                     break;
                                 case '\\':
-                                    tmp[tmpIx++] = c;
+                                    token[tokenLen++] = c;
                                     status = ParseStatus.ParseMessageStringSlash;
                                     break;
                                 default:
-                                    tmp[tmpIx++] = c;
+                                    token[tokenLen++] = c;
                                     break;
                             }
                         }
@@ -490,15 +490,15 @@ namespace CommandParser.Interp.Gdb
                             switch (c)
                             {
                                 case '"':
-                                    tmp[tmpIx - 1] = '"';
+                                    token[tokenLen - 1] = '"';
                                     status = ParseStatus.ParseMessageString;
                                     break;
                                 case 'n':
-                                    tmp[tmpIx - 1] = '\n';
+                                    token[tokenLen - 1] = '\n';
                                     status = ParseStatus.ParseMessageString;
                                     break;
                                 case 't':
-                                    tmp[tmpIx - 1] = '\t';
+                                    token[tokenLen - 1] = '\t';
                                     status = ParseStatus.ParseMessageString;
                                     break;
                                 default:
@@ -515,13 +515,13 @@ namespace CommandParser.Interp.Gdb
                             switch (c)
                             {
                                 case ',':
-                                    tmp[tmpIx] = '\0';
-                                    _objectType = new string(tmp).Substring(0, tmpIx);
-                                    tmpIx = 0;
+                                    token[tokenLen] = '\0';
+                                    _objectType = new string(token).Substring(0, tokenLen);
+                                    tokenLen = 0;
                                     status = ParseStatus.ParseObjTypeOver;
                                     break;
                                 default:
-                                    tmp[tmpIx++] = c;
+                                    token[tokenLen++] = c;
                                     break;
                             }
                         }
@@ -531,8 +531,8 @@ namespace CommandParser.Interp.Gdb
                             char c = cs[i];
                             if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))
                             {
-                                tmp[0] = c;
-                                tmpIx = 1;
+                                token[0] = c;
+                                tokenLen = 1;
                                 status = ParseStatus.ParseName;
                             }
                             else
@@ -550,16 +550,16 @@ namespace CommandParser.Interp.Gdb
                                 // ObjectType.
                                 case '{':
                                     curNode = new GdbObject(curNode);
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     status = ParseStatus.ParseSubMap;
                                     break;
                                 case '=':
-                                    curNode._name = new string(tmp).Substring(0, tmpIx);
+                                    curNode._name = new string(token).Substring(0, tokenLen);
                                     status = ParseStatus.ParseValue;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 default:
-                                    tmp[tmpIx++] = c;
+                                    token[tokenLen++] = c;
                                     break;
                             }
                         }
@@ -572,19 +572,19 @@ namespace CommandParser.Interp.Gdb
                             {
                                 case '"':
                                     status = ParseStatus.ParseValueString;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 case '{':
                                     curNode = new GdbObject(curNode);
                                     curNode._objectType = "SubMap";
                                     status = ParseStatus.ParseSubMap;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 case '[':
                                     curNode = new GdbObject(curNode);
                                     curNode._objectType = "SubList";
                                     status = ParseStatus.ParseSubList;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 default:
                                     throw new Exception("error status");
@@ -601,27 +601,27 @@ namespace CommandParser.Interp.Gdb
                                 case '"':
                                     curNode = new GdbObject(curNode);
                                     status = ParseStatus.ParseSubListString;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 case '{':
                                     curNode = new GdbObject(curNode);
                                     curNode._objectType = "SubMap";
                                     status = ParseStatus.ParseSubMap;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 // An empty list closes here without being attached, so its key is
                                 // absent from ChildMap.
                                 case ']':
                                     curNode = curNode._parent;
                                     status = ParseStatus.ParseValueStringOver;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 default:
                                     if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))
                                     {
                                         status = ParseStatus.ParseName;
-                                        tmp[0] = c;
-                                        tmpIx = 1;
+                                        token[0] = c;
+                                        tokenLen = 1;
                                     }
                                     else
                                         throw new Exception("error status");
@@ -635,7 +635,7 @@ namespace CommandParser.Interp.Gdb
                             char c = cs[i];
                             if (c == '"')
                             {
-                                curNode._value = new string(tmp).Substring(0, tmpIx);
+                                curNode._value = new string(token).Substring(0, tokenLen);
                                 // Each string element becomes its own child node in the list's
                                 // ChildList, with the text in Value.
                                 curNode._parent._childList.Add(curNode);
@@ -644,7 +644,7 @@ namespace CommandParser.Interp.Gdb
                             }
                             else
                             {
-                                tmp[tmpIx++] = c;
+                                token[tokenLen++] = c;
                                 break;
                             }
                         }
@@ -656,7 +656,7 @@ namespace CommandParser.Interp.Gdb
                             switch (c)
                             {
                                 case ',':
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     status = ParseStatus.ParseSubList;
                                     break;
                                 case ']':
@@ -668,7 +668,7 @@ namespace CommandParser.Interp.Gdb
                                         curNode._parent._childMap[curNode._parent._name] = curNode;
                                     curNode = curNode._parent;
                                     status = ParseStatus.ParseValueStringOver;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     break;
                                 default:
                                     throw new Exception("error status");
@@ -681,8 +681,8 @@ namespace CommandParser.Interp.Gdb
                             if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))
                             {
                                 status = ParseStatus.ParseName;
-                                tmp[0] = c;
-                                tmpIx = 1;
+                                token[0] = c;
+                                tokenLen = 1;
                             }
                             else
                                 throw new Exception("error status");
@@ -697,16 +697,16 @@ namespace CommandParser.Interp.Gdb
                             switch (c)
                             {
                                 case '"':
-                                    curNode._value = new string(tmp).Substring(0, tmpIx);
+                                    curNode._value = new string(token).Substring(0, tokenLen);
                                     curNode.Props[curNode._name] = curNode._value;
                                     status = ParseStatus.ParseValueStringOver;
                                     break;
                                 case '\\':
-                                    tmp[tmpIx++] = c;
+                                    token[tokenLen++] = c;
                                     status = ParseStatus.ParseValueStringSlash;
                                     break;
                                 default:
-                                    tmp[tmpIx++] = c;
+                                    token[tokenLen++] = c;
                                     break;
                             }
                         }
@@ -718,19 +718,19 @@ namespace CommandParser.Interp.Gdb
                             switch (c)
                             {
                                 case '\\':
-                                    tmp[tmpIx - 1] = '\\';
+                                    token[tokenLen - 1] = '\\';
                                     status = ParseStatus.ParseValueString;
                                     break;
                                 case '"':
-                                    tmp[tmpIx - 1] = '"';
+                                    token[tokenLen - 1] = '"';
                                     status = ParseStatus.ParseValueString;
                                     break;
                                 case 'n':
-                                    tmp[tmpIx - 1] = '\n';
+                                    token[tokenLen - 1] = '\n';
                                     status = ParseStatus.ParseValueString;
                                     break;
                                 case 't':
-                                    tmp[tmpIx - 1] = '\t';
+                                    token[tokenLen - 1] = '\t';
                                     status = ParseStatus.ParseValueString;
                                     break;
                                 default:
@@ -756,11 +756,11 @@ namespace CommandParser.Interp.Gdb
                                     else
                                         curNode.Parent.ChildMap[curNode.Parent._name] = curNode;
                                     curNode = curNode._parent;
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     status = ParseStatus.ParseValueStringOver;
                                     break;
                                 case ',':
-                                    tmpIx = 0;
+                                    tokenLen = 0;
                                     status = ParseStatus.ParseName;
                                     break;
                                 default:
@@ -773,7 +773,7 @@ namespace CommandParser.Interp.Gdb
                 }
             }
             if (status == ParseStatus.ParseObjType)
-                _objectType = new string(tmp).Substring(0, tmpIx);
+                _objectType = new string(token).Substring(0, tokenLen);
         }
     }
 
