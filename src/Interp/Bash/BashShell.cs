@@ -11,8 +11,7 @@ namespace CommandParser.Interp.Bash
     {
         public BashShell(Connection conn) : base(conn, "VisualEmbedLinuxTools>")
         {
-            Guid g = Guid.NewGuid();
-            _prompt = "{" + g.ToString() + "}";
+            _prompt = "{" + Guid.NewGuid() + "}";
         }
 
         /// <summary>

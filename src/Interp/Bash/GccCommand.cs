@@ -43,13 +43,11 @@ namespace CommandParser.Interp.Bash
         }
         private string Translate(string ln)
         {
-            string result = ln;
-            if (string.IsNullOrEmpty(ln)) return result;
+            if (string.IsNullOrEmpty(ln)) return ln;
             if (ln.IndexOf("gcc: no input files") != -1)
             {
                 // Appends a hint to check the host shared directory setting.
-                result = ln + ", 请检查‘主机共享目录’的配置";
-                return result;
+                return ln + ", 请检查‘主机共享目录’的配置";
             }
             // This must run before the line-only pattern. ":12:5: error:" also contains ":5:
             // error:", which would take the column 5 as the line and leave ":12" in the path.
@@ -64,9 +62,8 @@ namespace CommandParser.Interp.Bash
                 string sub = m.Value.Substring(1);
                 int k = sub.IndexOf(":"); 
                 string numb = sub.Substring(0, k);
-                result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
                 _success = false;
-                return result;
+                return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
             }
             r = new Regex(":[0-9]+: [eE]rror:");
             m = r.Match(ln);
@@ -77,9 +74,8 @@ namespace CommandParser.Interp.Bash
                 string sub = m.Value.Substring(1);
                 int k = sub.IndexOf(":");
                 string numb = sub.Substring(0, k);
-                result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
                 _success = false;
-                return result;
+                return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
             }
 			// gcc warning translation, with or without the column, which is dropped
 			r = new Regex(":[0-9]+(:[0-9]+)?: warning:");
@@ -91,8 +87,7 @@ namespace CommandParser.Interp.Bash
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
 				string numb = sub.Substring(0, k);
-				result = path + "(" + numb + "): warning W2004: " + ln.Substring(m.Index + m.Value.Length);
-				return result;
+				return path + "(" + numb + "): warning W2004: " + ln.Substring(m.Index + m.Value.Length);
 			}
             // gcc fatal error translation, with or without the column, which is dropped
 			r = new Regex(":[0-9]+(:[0-9]+)?: fatal error:");
@@ -104,9 +99,8 @@ namespace CommandParser.Interp.Bash
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
 				string numb = sub.Substring(0, k);
-				result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
 				_success = false;
-				return result;
+				return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
 			}
 			// cc1 error translation
 			r = new Regex("cc1: error: .*:");
@@ -114,9 +108,9 @@ namespace CommandParser.Interp.Bash
             if (m.Success)
             {
 				_success = false;
-				return result;
+				return ln;
 			}
-			return result;
+			return ln;
         }
 		/// <summary>
 		/// Both paths must be set, otherwise s is returned untouched with forward slashes. For

@@ -67,8 +67,7 @@ namespace CommandParser.Interp.Cmd
         }
         private string Translate(string ln)
         {
-            string result = ln;
-            return result;
+            return ln;
         }
 
     }

@@ -7,9 +7,8 @@ namespace CommandParser.Interp.Cmd
 	{
 		public CmdShell(Conn.Connection conn): base(conn, "VisualEmbedLinuxTools>")
         {
-            Guid g = Guid.NewGuid();
             // A fresh GUID makes the prompt text unlikely to appear in ordinary command output.
-            _prompt = "{" + g.ToString() + "}";
+            _prompt = "{" + Guid.NewGuid() + "}";
         }
 		public override bool Initialize()
         {
@@ -24,10 +23,6 @@ namespace CommandParser.Interp.Cmd
             _conn.ReadOutputBuffer();
 
             cmd = cmd.Trim();
-            int pos = cmd.IndexOf(' ');
-            string rw = cmd;
-            if (pos != -1)
-                rw = cmd.Substring(0, pos);
 
             // While a command is still executing, the new line is handed to it instead of starting
             // another command.

@@ -35,8 +35,7 @@ namespace CommandParser.Interp.Cmd
         }
         private string Translate(string ln)
 		{
-			string result = ln;
-			if (string.IsNullOrEmpty(ln)) return result;
+			if (string.IsNullOrEmpty(ln)) return ln;
 			// ".*" allows words such as "fatal" between the position and "error:". For example,
 			// "a.c:3:7: fatal error: x.h" gives "a.c(3): error C2004:  x.h".
 			Regex r = new Regex(":[0-9]+:[0-9]+:.* error:");
@@ -48,8 +47,7 @@ namespace CommandParser.Interp.Cmd
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
 				string numb = sub.Substring(0, k);
-				result = path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
-				return result;
+				return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
 			}
 			// Notes keep their own N2005 code. Any other line is returned unchanged.
 			r = new Regex(":[0-9]+:[0-9]+: note:");
@@ -61,13 +59,11 @@ namespace CommandParser.Interp.Cmd
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
 				string numb = sub.Substring(0, k);
-				result = path + "(" + numb + "): note N2005: " + ln.Substring(m.Index + m.Value.Length);
-				return result;
+				return path + "(" + numb + "): note N2005: " + ln.Substring(m.Index + m.Value.Length);
 			}
             else
             {
-                result = ln;
-				return result;
+                return ln;
 			}               
 		}
      

@@ -30,8 +30,7 @@ namespace CommandParser.Interp.Cmd
         }
         private string Translate(string ln)
 		{
-            string result = ln;
-            return result;
+            return ln;
         }
     }
 }

@@ -50,8 +50,7 @@ namespace CommandParser.Interp.Python
         public PythonShell(Connection conn)
             :base(conn, "VisualEmbedLinuxTools>")
         {
-            Guid guid = Guid.NewGuid();
-            _prompt = "{" + guid.ToString() + "}";
+            _prompt = "{" + Guid.NewGuid() + "}";
         }
 
         public override bool Initialize()
