@@ -36,8 +36,8 @@ namespace CommandParser.Conn
 
         public override bool Execute(bool visible)
         {
-            // Quoting and escaping inner quotes keeps the password a single argument. Worked: a"b
-            // becomes "a\"b".
+            // Quoting and escaping inner quotes keeps the password a single argument. For example,
+            // a"b becomes "a\"b".
             string pwdArg = "\"" + (_pwd ?? String.Empty).Replace("\"", "\\\"") + "\"";
             // -X requests X11 forwarding; -pw supplies the password, so no password prompt is
             // answered here.

@@ -27,7 +27,7 @@ namespace CommandParser.Interp.Bash
 
         public override bool ParseOutputLine(string s)
         {
-            s = s.Replace(" \r", ""); // remove invisable character
+            s = s.Replace(" \r", ""); // remove invisible character
             // The shell echoes the command back, so that echo is not reported as output. Both
             // sides are trimmed because the echo can carry trailing spaces.
             if (s.Trim() != _command.Trim())

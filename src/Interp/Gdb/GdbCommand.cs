@@ -157,8 +157,8 @@ namespace CommandParser.Interp.Gdb
             {
                 //检查Gdb版本信息，放在命令行首解析
                 Regex r = new Regex(@"GNU gdb \(GDB\) [0-9]+\.[0-9]+\.[0-9]+");
-                // Worked: "GNU gdb (GDB) 8.2.1" matches; Substring(13) yields " 8.2.1", trimmed to
-                // "8.2.1". Only this banner form sets GdbVersion; otherwise it stays null.
+                // For example, "GNU gdb (GDB) 8.2.1" matches; Substring(13) yields " 8.2.1",
+                // trimmed to "8.2.1". Only this banner form sets GdbVersion; else it stays null.
                 Match m = r.Match(s);
                 if (m.Success)
                 {
@@ -303,9 +303,9 @@ namespace CommandParser.Interp.Gdb
     {       
         /// <summary>
         /// Parses one GDB/MI line in a single character pass into ObjectType, Value, Props and
-        /// nested children. Worked: *stopped,reason="exited",frame={func="main"} gives ObjectType
-        /// "*stopped", Props["reason"] = "exited", and ChildMap["frame"] whose Props["func"] =
-        /// "main".
+        /// nested children. For example, *stopped,reason="exited",frame={func="main"} gives
+        /// ObjectType "*stopped", Props["reason"] = "exited", and ChildMap["frame"] whose
+        /// Props["func"] = "main".
         /// </summary>
         private string _objectType;
         private string _name;
@@ -443,7 +443,7 @@ namespace CommandParser.Interp.Gdb
                         }
 
                     // The ObjectType of a stream record is the two characters ~ and a double
-                    // quote; Value holds the unescaped text. Worked: ~"hi\n" gives Value "hi"
+                    // quote; Value holds the unescaped text. For example, ~"hi\n" gives Value "hi"
                     // followed by a newline.
                     case ParseStatus.ParseMessage:
                         {
@@ -744,7 +744,7 @@ namespace CommandParser.Interp.Gdb
                             //Not "=" nor "," nor "}"
                             char c = cs[i];
                             // ']' and '}' attach the finished node and pop one level; the state is
-                            // unchanged, so "}}" closes two levels in a row. Worked:
+                            // unchanged, so "}}" closes two levels in a row. For example,
                             // frame={addr="1"} becomes ChildMap["frame"] of the record because the
                             // record's _name is "frame".
                             switch (c)
