@@ -11,9 +11,9 @@ namespace CommandParser.Interp.Bash
 		private string _wpath = null;   // windows path
 		private string _lpath = null;   // linux path
 		
-        public GccCommand(Interp inter, string cmd, string win_path, string lpath) : base(inter, cmd)
+        public GccCommand(Interp inter, string cmd, string wpath, string lpath) : base(inter, cmd)
         {
-			_wpath = win_path;
+			_wpath = wpath;
             _lpath = lpath;
 		}
 
@@ -57,13 +57,13 @@ namespace CommandParser.Interp.Bash
             {
                 string path = ln.Substring(0, m.Index);
                 path = ToWinPath(path);
-                // For example, m.Value ":12:5: error:" gives sub "12:5: error:" and numb "12". The
-                // column is dropped.
+                // For example, m.Value ":12:5: error:" gives sub "12:5: error:" and lineNo "12".
+                // The column is dropped.
                 string sub = m.Value.Substring(1);
                 int k = sub.IndexOf(":"); 
-                string numb = sub.Substring(0, k);
+                string lineNo = sub.Substring(0, k);
                 _success = false;
-                return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+                return path + "(" + lineNo + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
             }
             r = new Regex(":[0-9]+: [eE]rror:");
             m = r.Match(ln);
@@ -73,9 +73,9 @@ namespace CommandParser.Interp.Bash
                 path = ToWinPath(path);
                 string sub = m.Value.Substring(1);
                 int k = sub.IndexOf(":");
-                string numb = sub.Substring(0, k);
+                string lineNo = sub.Substring(0, k);
                 _success = false;
-                return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+                return path + "(" + lineNo + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
             }
 			// gcc warning translation, with or without the column, which is dropped
 			r = new Regex(":[0-9]+(:[0-9]+)?: warning:");
@@ -86,8 +86,8 @@ namespace CommandParser.Interp.Bash
 				path = ToWinPath(path);
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
-				string numb = sub.Substring(0, k);
-				return path + "(" + numb + "): warning W2004: " + ln.Substring(m.Index + m.Value.Length);
+				string lineNo = sub.Substring(0, k);
+				return path + "(" + lineNo + "): warning W2004: " + ln.Substring(m.Index + m.Value.Length);
 			}
             // gcc fatal error translation, with or without the column, which is dropped
 			r = new Regex(":[0-9]+(:[0-9]+)?: fatal error:");
@@ -98,9 +98,9 @@ namespace CommandParser.Interp.Bash
 				path = ToWinPath(path);
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
-				string numb = sub.Substring(0, k);
+				string lineNo = sub.Substring(0, k);
 				_success = false;
-				return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+				return path + "(" + lineNo + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
 			}
 			// cc1 error translation
 			r = new Regex("cc1: error: .*:");

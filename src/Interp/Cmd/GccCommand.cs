@@ -46,8 +46,8 @@ namespace CommandParser.Interp.Cmd
 				string path = ln.Substring(0, m.Index);
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
-				string numb = sub.Substring(0, k);
-				return path + "(" + numb + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
+				string lineNo = sub.Substring(0, k);
+				return path + "(" + lineNo + "): error C2004: " + ln.Substring(m.Index + m.Value.Length);
 			}
 			// Notes keep their own N2005 code. Any other line is returned unchanged.
 			r = new Regex(":[0-9]+:[0-9]+: note:");
@@ -58,8 +58,8 @@ namespace CommandParser.Interp.Cmd
 				string path = ln.Substring(0, m.Index);
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
-				string numb = sub.Substring(0, k);
-				return path + "(" + numb + "): note N2005: " + ln.Substring(m.Index + m.Value.Length);
+				string lineNo = sub.Substring(0, k);
+				return path + "(" + lineNo + "): note N2005: " + ln.Substring(m.Index + m.Value.Length);
 			}
             else
             {

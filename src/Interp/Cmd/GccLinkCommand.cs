@@ -51,8 +51,8 @@ namespace CommandParser.Interp.Cmd
 				path = path.Replace("/", "\\");
 				string sub = m.Value.Substring(1);
 				int k = sub.IndexOf(":"); 
-				string numb = sub.Substring(0, k);
-				result = path + "(" + numb + "): error C2007: " + ln.Substring(m.Index + m.Value.Length);
+				string lineNo = sub.Substring(0, k);
+				result = path + "(" + lineNo + "): error C2007: " + ln.Substring(m.Index + m.Value.Length);
 			}
 			return result;
 		}    
